@@ -786,8 +786,9 @@ namespace D88CS
             {
                 return false;
             }
-            uint ThisTrackOfs = BitConverter.ToUInt32(SrcDsk, 0x20 + ((Track * TrackOffs)));
-            int CurrentTrackLen= (int)(((Track+1) >= MaxTrack ? (uint)SrcDsk.Length : BitConverter.ToUInt32(SrcDsk, 0x20 + ((Track + 1) * TrackOffs))) - ThisTrackOfs);
+            int DiskOfs = D88GetDiskOffset(ref SrcDsk, Disk);
+            uint ThisTrackOfs = BitConverter.ToUInt32(SrcDsk, DiskOfs + 0x20 + ((Track * TrackOffs)));
+            int CurrentTrackLen= (int)(((Track+1) >= MaxTrack ? (uint)D88GetDiskSize(ref SrcDsk, Disk) : BitConverter.ToUInt32(SrcDsk, DiskOfs + 0x20 + ((Track + 1) * TrackOffs))) - ThisTrackOfs);
             List<byte> NewDisk = new List<byte>(SrcDsk);
             int SectorSize = 256;
             if (newNSize == 0)
@@ -815,7 +816,7 @@ namespace D88CS
                 SectorSize = 4096;
             }
 
-            NewDisk.RemoveRange((int)ThisTrackOfs, CurrentTrackLen);
+            NewDisk.RemoveRange(DiskOfs + (int)ThisTrackOfs, CurrentTrackLen);
             for (int i = SectorCount; i > 0; i--)
             {
                 byte[] AnySector = new byte[16 + SectorSize];
@@ -833,7 +834,7 @@ namespace D88CS
                 AnySector[14] = (byte)(SectorSize & 0xFF);
                 AnySector[15] = (byte)(SectorSize >> 8);
                 List<byte> AnyList = new List<byte>(AnySector);
-                NewDisk.InsertRange((int)ThisTrackOfs, AnyList);
+                NewDisk.InsertRange(DiskOfs + (int)ThisTrackOfs, AnyList);
 
 
 
@@ -841,9 +842,9 @@ namespace D88CS
             SrcDsk = NewDisk.ToArray();
             for (int i = Track + 1; i < MaxTrack; i++)
             {
-                Array.Copy(BitConverter.GetBytes(BitConverter.ToUInt32(SrcDsk, 0x20 + (i * TrackOffs)) - (uint)CurrentTrackLen + (uint)((SectorSize + 16) * SectorCount)), 0, SrcDsk, 0x20 + (i * TrackOffs), 4);
+                Array.Copy(BitConverter.GetBytes(BitConverter.ToUInt32(SrcDsk, DiskOfs + 0x20 + (i * TrackOffs)) - (uint)CurrentTrackLen + (uint)((SectorSize + 16) * SectorCount)), 0, SrcDsk, DiskOfs + 0x20 + (i * TrackOffs), 4);
             }
-            Array.Copy(BitConverter.GetBytes(BitConverter.ToUInt32(SrcDsk, 0x1C) - (uint)CurrentTrackLen + (uint)((SectorSize + 16) * SectorCount)), 0, SrcDsk, 0x1C, 4);
+            Array.Copy(BitConverter.GetBytes(BitConverter.ToUInt32(SrcDsk, DiskOfs + 0x1C) - (uint)CurrentTrackLen + (uint)((SectorSize + 16) * SectorCount)), 0, SrcDsk, DiskOfs + 0x1C, 4);
 
             return true;
         }

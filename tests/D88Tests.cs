@@ -148,5 +148,22 @@ namespace D88CS.Tests
             Assert.Equal((1, 1, 4), (Img[Last], Img[Last + 1], Img[Last + 2]));
             Assert.Equal(1, D88.D88GetDiskCount(ref Img));
         }
+
+        [Fact]
+        public void ExpandTrackChangesOnlyTheDiskItIsGiven()
+        {
+            byte[] Second = MakeDisk(5, 8, 2);
+            byte[] Img = MakeDisk(5, 16, 1).Concat(Second).ToArray();
+            Assert.True(D88.ExpandTrack(ref Img, 2, 3, 5, 0, 3));
+            Assert.Equal(16, D88.D88GetSectorCount(ref Img, 1, 3, 0));
+            Assert.Equal(5, D88.D88GetSectorCount(ref Img, 2, 3, 0));
+            Assert.NotEqual(-1, D88.D88GetSector(ref Img, 2, 4, 8, 0, 2));
+            Assert.Equal(2, D88.D88GetDiskCount(ref Img));
+
+            Img = MakeDisk(5, 16, 1).Concat(Second).ToArray();
+            Assert.True(D88.ExpandTrack(ref Img, 1, 4, 2, 0, 0));
+            Assert.Equal(2, D88.D88GetDiskCount(ref Img));
+            Assert.Equal(Second, Img.Skip(D88.D88GetDiskOffset(ref Img, 2)));
+        }
     }
 }
