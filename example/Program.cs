@@ -10,10 +10,11 @@ if (args.Length != 1 && args.Length != 4)
 }
 byte[] Image = File.ReadAllBytes(args[0]);
 int DiskCount = D88.D88GetDiskCount(ref Image);
-int D88Type = (int)D88.D88GetMediaType(ref Image);
+D88.DiskType MediaType = D88.D88GetMediaType(ref Image);
+int D88Type = (int)MediaType;
 if (args.Length == 1)
 {
-    Console.WriteLine($"disks: {DiskCount}, media: {D88.D88GetMediaType(ref Image)}");
+    Console.WriteLine($"disks: {DiskCount}, media: {MediaType}");
     for (int Disk = 1; Disk <= DiskCount; Disk++)
     {
         Console.WriteLine($"disk {Disk}: size {D88.D88GetDiskSize(ref Image, Disk)}, sides {D88.D88GetSideCount(ref Image, Disk)}, tracks {D88.D88GetTrackCount(ref Image, Disk, D88Type)}, sectors on track 0: {D88.D88GetSectorCount(ref Image, Disk, 0, D88Type)}");
