@@ -513,7 +513,7 @@ namespace D88CS
                 if (Track == MaxTrack && (infile.Length - Pick) != 0)
                 {
                     Console.WriteLine(("{0}byteサイズ不足です."), infile.Length - Pick);
-                    break;
+                    return false;
                 }
 
 
@@ -632,7 +632,7 @@ namespace D88CS
                 if (Track == MaxTrack && (infile.Length - Pick) != 0)
                 {
                     Console.WriteLine(("{0}byteサイズ不足です."), infile.Length - Pick);
-                    break;
+                    return false;
                 }
 
                 if (Pick >= infile.Length)
@@ -788,7 +788,12 @@ namespace D88CS
             }
             int DiskOfs = D88GetDiskOffset(ref SrcDsk, Disk);
             uint ThisTrackOfs = BitConverter.ToUInt32(SrcDsk, DiskOfs + 0x20 + ((Track * TrackOffs)));
-            int CurrentTrackLen= (int)(((Track+1) >= MaxTrack ? (uint)D88GetDiskSize(ref SrcDsk, Disk) : BitConverter.ToUInt32(SrcDsk, DiskOfs + 0x20 + ((Track + 1) * TrackOffs))) - ThisTrackOfs);
+            int NextTrk = Track + 1;
+            while (NextTrk < MaxTrack && BitConverter.ToUInt32(SrcDsk, DiskOfs + 0x20 + (NextTrk * TrackOffs)) == 0)
+            {
+                NextTrk++;
+            }
+            int CurrentTrackLen= (int)((NextTrk >= MaxTrack ? (uint)D88GetDiskSize(ref SrcDsk, Disk) : BitConverter.ToUInt32(SrcDsk, DiskOfs + 0x20 + (NextTrk * TrackOffs))) - ThisTrackOfs);
             List<byte> NewDisk = new List<byte>(SrcDsk);
             int SectorSize = 256;
             if (newNSize == 0)
@@ -842,7 +847,10 @@ namespace D88CS
             SrcDsk = NewDisk.ToArray();
             for (int i = Track + 1; i < MaxTrack; i++)
             {
-                Array.Copy(BitConverter.GetBytes(BitConverter.ToUInt32(SrcDsk, DiskOfs + 0x20 + (i * TrackOffs)) - (uint)CurrentTrackLen + (uint)((SectorSize + 16) * SectorCount)), 0, SrcDsk, DiskOfs + 0x20 + (i * TrackOffs), 4);
+                if (BitConverter.ToUInt32(SrcDsk, DiskOfs + 0x20 + (i * TrackOffs)) != 0)
+                {
+                    Array.Copy(BitConverter.GetBytes(BitConverter.ToUInt32(SrcDsk, DiskOfs + 0x20 + (i * TrackOffs)) - (uint)CurrentTrackLen + (uint)((SectorSize + 16) * SectorCount)), 0, SrcDsk, DiskOfs + 0x20 + (i * TrackOffs), 4);
+                }
             }
             Array.Copy(BitConverter.GetBytes(BitConverter.ToUInt32(SrcDsk, DiskOfs + 0x1C) - (uint)CurrentTrackLen + (uint)((SectorSize + 16) * SectorCount)), 0, SrcDsk, DiskOfs + 0x1C, 4);
 

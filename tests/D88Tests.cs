@@ -98,6 +98,8 @@ namespace D88CS.Tests
 
             byte[] Empty = new byte[0];
             Assert.False(D88.D88WriteAllByte(ref Img, ref Empty, 1, 0, 1, 0, 0));
+            byte[] TooBig = Data(800);
+            Assert.False(D88.D88WriteAllByte(ref Img, ref TooBig, 1, 0, 1, 0, 0));
         }
 
         [Fact]
@@ -112,6 +114,8 @@ namespace D88CS.Tests
             Assert.Equal((0, 2, 2), (D88.TrackEnd, D88.SectorEnd, D88.SectorTotal));
 
             Assert.False(D88.D88WriteByte(ref Img, ref File, 1, 0, 1, 128, 0, 0));
+            byte[] TooBig = Data(600);
+            Assert.False(D88.D88WriteByte(ref Img, ref TooBig, 1, 0, 1, 120, 0, 0));
         }
 
         [Fact]
@@ -146,6 +150,16 @@ namespace D88CS.Tests
             Assert.All(Img.Skip(Sector + 16).Take(512), b => Assert.Equal(0xFF, b));
             int Last = D88.D88GetSector(ref Img, 1, 3, 4, 0, 1);
             Assert.Equal((1, 1, 4), (Img[Last], Img[Last + 1], Img[Last + 2]));
+            Assert.Equal(1, D88.D88GetDiskCount(ref Img));
+
+            // スロット2が未フォーマット(0)
+            Img = MakeDisk(3, 4, 1);
+            Array.Copy(Img, 0x28, Img, 0x2C, 4);
+            Array.Clear(Img, 0x28, 4);
+            Assert.True(D88.ExpandTrack(ref Img, 1, 1, 2, 0, 2));
+            Assert.Equal((2, -1), (D88.D88GetSectorCount(ref Img, 1, 1, 0), D88.D88GetSectorCount(ref Img, 1, 2, 0)));
+            Last = D88.D88GetSector(ref Img, 1, 3, 4, 0, 1);
+            Assert.Equal((1, 0, 4), (Img[Last], Img[Last + 1], Img[Last + 2]));
             Assert.Equal(1, D88.D88GetDiskCount(ref Img));
         }
 
