@@ -51,7 +51,7 @@ namespace D88CS
             return DiskCount;
         }
         //メディアの種類取得
-        public static D88CS.D88.DiskType D88GetMediaType(ref byte[] SrcDsk)
+        public static DiskType D88GetMediaType(ref byte[] SrcDsk)
         {
             if (SrcDsk.Length <= 688)
             {
@@ -512,7 +512,7 @@ namespace D88CS
                 }
                 if (Track == MaxTrack && (infile.Length - Pick) != 0)
                 {
-                    Console.WriteLine(("{0}byteサイズ不足です."), infile.Length - Pick);
+                    Console.WriteLine("{0}byteサイズ不足です.", infile.Length - Pick);
                     return false;
                 }
 
@@ -631,7 +631,7 @@ namespace D88CS
                 }
                 if (Track == MaxTrack && (infile.Length - Pick) != 0)
                 {
-                    Console.WriteLine(("{0}byteサイズ不足です."), infile.Length - Pick);
+                    Console.WriteLine("{0}byteサイズ不足です.", infile.Length - Pick);
                     return false;
                 }
 
@@ -733,11 +733,9 @@ namespace D88CS
         static public byte[] MakeTrack(int Trk, int StartSec, int Length, int EOT, int NSize)
         {
             List<byte> MadeTrack = new List<byte>();
-            byte[] TrackItem;
             for (int i = 0; i < Length; i++)
             {
-                TrackItem = MakeSector(Trk, StartSec + i, EOT, NSize);
-                MadeTrack.AddRange(TrackItem);
+                MadeTrack.AddRange(MakeSector(Trk, StartSec + i, EOT, NSize));
             }
             return MadeTrack.ToArray();
         }
@@ -838,8 +836,7 @@ namespace D88CS
                 AnySector[6] = (byte)((newNSize == 0) ? 0x40 : 0x00);
                 AnySector[14] = (byte)(SectorSize & 0xFF);
                 AnySector[15] = (byte)(SectorSize >> 8);
-                List<byte> AnyList = new List<byte>(AnySector);
-                NewDisk.InsertRange(DiskOfs + (int)ThisTrackOfs, AnyList);
+                NewDisk.InsertRange(DiskOfs + (int)ThisTrackOfs, AnySector);
 
 
 
