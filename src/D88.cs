@@ -157,19 +157,19 @@ namespace D88CS
             {
                 return -1;
             }
-            int SideCount = 0;
+            int SecondSideTracks = 0;
             for (int i = 1; i < 164; i += 2)
             {
                 if (BitConverter.ToUInt32(SrcDsk, ofs + 0x20 + 4 * i) != 0)
                 {
-                    SideCount++;
+                    SecondSideTracks++;
                 }
             }
-            if (SideCount == 0)
+            if (SecondSideTracks == 0)
             {
                 return 1;
             }
-            if (SideCount > 0)
+            if (SecondSideTracks > 0)
             {
                 return 2;
             }
@@ -200,7 +200,7 @@ namespace D88CS
             int TrackCount = 0;
             uint TableOfs;
             int MaxTrack = 0;
-            bool SideCount = true;
+            bool SingleSided = true;
             for (int i = 0; i < 164; i++)
             {
                 if (D88Type == 0x60 || D88Type == 0x66)
@@ -218,7 +218,7 @@ namespace D88CS
                     }
                     if ((TableOfs!=0) && ((i&1)== 1))
                     {
-                            SideCount = false;
+                            SingleSided = false;
                     }
                     }
 
@@ -237,12 +237,12 @@ namespace D88CS
                     }
                 if ((TableOfs!=0)&&((i&1)== 1))
                     {
-                            SideCount = false;
+                            SingleSided = false;
                     }
                 }
             }
             TrackCount=MaxTrack+1;
-            if (SideCount)
+            if (SingleSided)
             {
                 TrackCount=(TrackCount+1)/2;
             }
@@ -279,26 +279,26 @@ namespace D88CS
             {
                 return -1;
             }
-            int TrackOffs;
+            int TrackEntryStep;
             switch (D88Type)
             {
                 case  0x60:
                     {
-                        TrackOffs = 8;
+                        TrackEntryStep = 8;
                         break;
                     }
                     case 0x66:
                     {
-                        TrackOffs = 8;
+                        TrackEntryStep = 8;
                         break;
                     }
                 default:
                     {
-                        TrackOffs = 4;
+                        TrackEntryStep = 4;
                         break;
                     }
             }
-            uint TrackAddr = BitConverter.ToUInt32(SrcDsk, ofs + 0x20 + (Track * TrackOffs));
+            uint TrackAddr = BitConverter.ToUInt32(SrcDsk, ofs + 0x20 + (Track * TrackEntryStep));
             if (TrackAddr == 0)
             {
                 return -1;
@@ -344,26 +344,26 @@ namespace D88CS
             {
                 return -1;
             }
-            int TrackOffs;
+            int TrackEntryStep;
             switch (D88Type)
             {
                 case 0x60:
                     {
-                        TrackOffs = 8;
+                        TrackEntryStep = 8;
                         break;
                     }
                 case 0x66:
                     {
-                        TrackOffs = 8;
+                        TrackEntryStep = 8;
                         break;
                     }
                 default:
                     {
-                        TrackOffs = 4;
+                        TrackEntryStep = 4;
                         break;
                     }
             }
-            uint TrackAddr = BitConverter.ToUInt32(SrcDsk, ofs + 0x20 + (Track * TrackOffs));
+            uint TrackAddr = BitConverter.ToUInt32(SrcDsk, ofs + 0x20 + (Track * TrackEntryStep));
             int SectorCount = D88GetSectorCount(ref SrcDsk, Disk, Track, D88Type);
             if (SectorCount <= 0 || SectorCount < Sector)
             {
@@ -756,22 +756,22 @@ namespace D88CS
             {
                 return false;
             }
-            int TrackOffs;
+            int TrackEntryStep;
             switch (D88Type)
             {
                 case 0x60:
                     {
-                        TrackOffs = 8;
+                        TrackEntryStep = 8;
                         break;
                     }
                 case 0x66:
                     {
-                        TrackOffs = 8;
+                        TrackEntryStep = 8;
                         break;
                     }
                 default:
                     {
-                        TrackOffs = 4;
+                        TrackEntryStep = 4;
                         break;
                     }
             }
@@ -785,13 +785,13 @@ namespace D88CS
                 return false;
             }
             int DiskOfs = D88GetDiskOffset(ref SrcDsk, Disk);
-            uint ThisTrackOfs = BitConverter.ToUInt32(SrcDsk, DiskOfs + 0x20 + ((Track * TrackOffs)));
+            uint ThisTrackOfs = BitConverter.ToUInt32(SrcDsk, DiskOfs + 0x20 + ((Track * TrackEntryStep)));
             int NextTrk = Track + 1;
-            while (NextTrk < MaxTrack && BitConverter.ToUInt32(SrcDsk, DiskOfs + 0x20 + (NextTrk * TrackOffs)) == 0)
+            while (NextTrk < MaxTrack && BitConverter.ToUInt32(SrcDsk, DiskOfs + 0x20 + (NextTrk * TrackEntryStep)) == 0)
             {
                 NextTrk++;
             }
-            int CurrentTrackLen= (int)((NextTrk >= MaxTrack ? (uint)D88GetDiskSize(ref SrcDsk, Disk) : BitConverter.ToUInt32(SrcDsk, DiskOfs + 0x20 + (NextTrk * TrackOffs))) - ThisTrackOfs);
+            int CurrentTrackLen= (int)((NextTrk >= MaxTrack ? (uint)D88GetDiskSize(ref SrcDsk, Disk) : BitConverter.ToUInt32(SrcDsk, DiskOfs + 0x20 + (NextTrk * TrackEntryStep))) - ThisTrackOfs);
             List<byte> NewDisk = new List<byte>(SrcDsk);
             int SectorSize = 256;
             if (newNSize == 0)
@@ -822,21 +822,21 @@ namespace D88CS
             NewDisk.RemoveRange(DiskOfs + (int)ThisTrackOfs, CurrentTrackLen);
             for (int i = SectorCount; i > 0; i--)
             {
-                byte[] AnySector = new byte[16 + SectorSize];
+                byte[] NewSector = new byte[16 + SectorSize];
                 for (int j = 0; j < SectorSize; j++)
                 {
-                    AnySector[16 + j] = 0xFF;
+                    NewSector[16 + j] = 0xFF;
                 }
-                AnySector[0] = (byte)((TrackOffs == 8) ? Track : (Track >> 1));
-                AnySector[1] = (byte)((TrackOffs == 8) ? 0 : (Track & 1));
-                AnySector[2] = (byte)i;
-                AnySector[3] = (byte)newNSize;
-                AnySector[4] = (byte)SectorCount;
-                AnySector[5] = 0;
-                AnySector[6] = (byte)((newNSize == 0) ? 0x40 : 0x00);
-                AnySector[14] = (byte)(SectorSize & 0xFF);
-                AnySector[15] = (byte)(SectorSize >> 8);
-                NewDisk.InsertRange(DiskOfs + (int)ThisTrackOfs, AnySector);
+                NewSector[0] = (byte)((TrackEntryStep == 8) ? Track : (Track >> 1));
+                NewSector[1] = (byte)((TrackEntryStep == 8) ? 0 : (Track & 1));
+                NewSector[2] = (byte)i;
+                NewSector[3] = (byte)newNSize;
+                NewSector[4] = (byte)SectorCount;
+                NewSector[5] = 0;
+                NewSector[6] = (byte)((newNSize == 0) ? 0x40 : 0x00);
+                NewSector[14] = (byte)(SectorSize & 0xFF);
+                NewSector[15] = (byte)(SectorSize >> 8);
+                NewDisk.InsertRange(DiskOfs + (int)ThisTrackOfs, NewSector);
 
 
 
@@ -844,9 +844,9 @@ namespace D88CS
             SrcDsk = NewDisk.ToArray();
             for (int i = Track + 1; i < MaxTrack; i++)
             {
-                if (BitConverter.ToUInt32(SrcDsk, DiskOfs + 0x20 + (i * TrackOffs)) != 0)
+                if (BitConverter.ToUInt32(SrcDsk, DiskOfs + 0x20 + (i * TrackEntryStep)) != 0)
                 {
-                    Array.Copy(BitConverter.GetBytes(BitConverter.ToUInt32(SrcDsk, DiskOfs + 0x20 + (i * TrackOffs)) - (uint)CurrentTrackLen + (uint)((SectorSize + 16) * SectorCount)), 0, SrcDsk, DiskOfs + 0x20 + (i * TrackOffs), 4);
+                    Array.Copy(BitConverter.GetBytes(BitConverter.ToUInt32(SrcDsk, DiskOfs + 0x20 + (i * TrackEntryStep)) - (uint)CurrentTrackLen + (uint)((SectorSize + 16) * SectorCount)), 0, SrcDsk, DiskOfs + 0x20 + (i * TrackEntryStep), 4);
                 }
             }
             Array.Copy(BitConverter.GetBytes(BitConverter.ToUInt32(SrcDsk, DiskOfs + 0x1C) - (uint)CurrentTrackLen + (uint)((SectorSize + 16) * SectorCount)), 0, SrcDsk, DiskOfs + 0x1C, 4);
