@@ -57,15 +57,15 @@ namespace D88CS
             {
                 return DiskType.Unknown;
             }
-            if (SrcDsk[0x1B] == 0x00)
+            if (SrcDsk[0x1B] == (int)DiskType.Disk2D)
             {
                 return DiskType.Disk2D;
             }
-            if (SrcDsk[0x1B] == 0x10)
+            if (SrcDsk[0x1B] == (int)DiskType.Disk2DD)
             {
                 return DiskType.Disk2DD;
             }
-            if (SrcDsk[0x1B] == 0x20)
+            if (SrcDsk[0x1B] == (int)DiskType.Disk2HD)
             {
                 return DiskType.Disk2HD;
             }
@@ -203,7 +203,7 @@ namespace D88CS
             bool SingleSided = true;
             for (int i = 0; i < 164; i++)
             {
-                if (D88Type == 0x60 || D88Type == 0x66)
+                if (D88Type == (int)DiskType.Disk1D || D88Type == (int)DiskType.Disk1DD)
                 {
                     if ((i&1)==0)
                     {
@@ -282,12 +282,12 @@ namespace D88CS
             int TrackEntryStep;
             switch (D88Type)
             {
-                case  0x60:
+                case (int)DiskType.Disk1D:
                     {
                         TrackEntryStep = 8;
                         break;
                     }
-                    case 0x66:
+                    case (int)DiskType.Disk1DD:
                     {
                         TrackEntryStep = 8;
                         break;
@@ -347,12 +347,12 @@ namespace D88CS
             int TrackEntryStep;
             switch (D88Type)
             {
-                case 0x60:
+                case (int)DiskType.Disk1D:
                     {
                         TrackEntryStep = 8;
                         break;
                     }
-                case 0x66:
+                case (int)DiskType.Disk1DD:
                     {
                         TrackEntryStep = 8;
                         break;
@@ -759,12 +759,12 @@ namespace D88CS
             int TrackEntryStep;
             switch (D88Type)
             {
-                case 0x60:
+                case (int)DiskType.Disk1D:
                     {
                         TrackEntryStep = 8;
                         break;
                     }
-                case 0x66:
+                case (int)DiskType.Disk1DD:
                     {
                         TrackEntryStep = 8;
                         break;
